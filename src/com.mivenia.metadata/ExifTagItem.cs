@@ -1,0 +1,13 @@
+using com.mivenia.framework.common;
+using System.Windows;
+using com.mivenia.framework.common.image;
+
+namespace com.mivenia.metadata
+{
+    public struct ExifTagItem
+    {
+        public string Group;
+        public string Name;
+        public string Value;
+    }
+}
