@@ -1,6 +1,5 @@
 using com.mivenia.framework.common;
 using System.Windows;
-using com.mivenia.framework.common.image;
 
 namespace com.mivenia.metadata
 {

@@ -525,7 +525,7 @@ namespace com.mivenia.metadata
                 if (HasMetaData)
                 {
                     var found = this[0];
-                    if (!found.Name.Equals(tagName, StringComparison.OrdinalIgnoreCase) &&
+                    if (!found.Name.Equals(tagName, StringComparison.OrdinalIgnoreCase) ||
                         !found.Group.Equals(tagSection, StringComparison.OrdinalIgnoreCase))
                     {
                         foreach (var fetchedTag in this)
@@ -683,9 +683,9 @@ namespace com.mivenia.metadata
                         {
                             var values = tagString.Split(' ');
                             var gpsMetric = new double[3];
-                            gpsMetric[0] = double.Parse(values[0]);
-                            gpsMetric[1] = double.Parse(values[2].Remove(values[2].Length - 1));
-                            gpsMetric[2] = double.Parse(values[3].Remove(values[3].Length - 1));
+                            gpsMetric[0] = double.Parse(values[0], CultureInfo.InvariantCulture);
+                            gpsMetric[1] = double.Parse(values[2].Remove(values[2].Length - 1), CultureInfo.InvariantCulture);
+                            gpsMetric[2] = double.Parse(values[3].Remove(values[3].Length - 1), CultureInfo.InvariantCulture);
                             return gpsMetric;
                         }
                         catch (Exception e)
@@ -717,9 +717,9 @@ namespace com.mivenia.metadata
                         {
                             var values = tagString.Split(' ');
                             var gpsMetric = new double[3];
-                            gpsMetric[0] = double.Parse(values[0]);
-                            gpsMetric[1] = double.Parse(values[2].Remove(values[2].Length - 1));
-                            gpsMetric[2] = double.Parse(values[3].Remove(values[3].Length - 1));
+                            gpsMetric[0] = double.Parse(values[0], CultureInfo.InvariantCulture);
+                            gpsMetric[1] = double.Parse(values[2].Remove(values[2].Length - 1), CultureInfo.InvariantCulture);
+                            gpsMetric[2] = double.Parse(values[3].Remove(values[3].Length - 1), CultureInfo.InvariantCulture);
                             return gpsMetric;
                         }
                         catch (Exception e)

@@ -312,10 +312,8 @@ namespace com.mivenia.metadata
                         durationx = durationx.Replace('s',' ');
                         durationx = durationx.Trim();
                     }
-                    durationx = durationx.Replace('.',',');
-                    
                     double val;
-                    if(double.TryParse(durationx, out val))
+                    if(double.TryParse(durationx, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                     {
                         result = (Int64)Math.Ceiling(val);
                     }
@@ -415,7 +413,7 @@ namespace com.mivenia.metadata
             var fileName = isDir ? String.Empty : System.IO.Path.GetFileName(path);
 
             var checkPath = path.Substring(_rootPathLen + 1);
-            var parts = checkPath.Split('\\');
+            var parts = checkPath.Split(Path.DirectorySeparatorChar);
 
             foreach (string part in parts)
             {
