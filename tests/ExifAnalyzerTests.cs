@@ -139,6 +139,9 @@ namespace com.mivenia.metadata.tests
                 new ExifAnalyzer(path).TimeShift(0, 0, -1, 0, -30, 0);
                 Assert.Equal("2021:05:16 16:00:00", new ExifAnalyzer(path).DateTimeOriginal);
 
+                new ExifAnalyzer(path).TimeShift(0, 0, 1, -2, 0, 0);
+                Assert.Equal("2021:05:17 14:00:00", new ExifAnalyzer(path).DateTimeOriginal);
+
                 new ExifAnalyzer(path).TimeShift(0, 0, 0, 0, 0, 0);
                 Assert.Equal("2020:05:18 09:15:00", new ExifAnalyzer(path).DateTimeOriginal);
             }

@@ -83,6 +83,9 @@ namespace com.mivenia.metadata.tests
                 Assert.Equal(FileInformation.FileTypeVideo, clone.FileType);
                 Assert.Equal("32", clone.WidthAsString);
                 Assert.Equal(3723, clone.Duration);
+
+                clone.DurationAsString = "2:03";
+                Assert.Equal(123, clone.Duration);
             }
         }
 

@@ -438,6 +438,12 @@ namespace com.mivenia.metadata
             {
                 var negativeValues = years < 0 || months < 0 || days < 0 || hours < 0 || minutes < 0 || seconds < 0;
                 var empty = years == 0 && months == 0 && days == 0 && hours == 0 && minutes == 0 && seconds == 0;
+                if (negativeValues && (years > 0 || months > 0 || days > 0 || hours > 0 || minutes > 0 || seconds > 0))
+                {
+                    TimeShift(Math.Max(years, 0), Math.Max(months, 0), Math.Max(days, 0), Math.Max(hours, 0), Math.Max(minutes, 0), Math.Max(seconds, 0));
+                    TimeShift(Math.Min(years, 0), Math.Min(months, 0), Math.Min(days, 0), Math.Min(hours, 0), Math.Min(minutes, 0), Math.Min(seconds, 0));
+                    return;
+                }
                 var arguments = negativeValues ? "\"-DateTimeOriginal-=" : "\"-DateTimeOriginal+=";
                 if (negativeValues)
                 {

@@ -289,6 +289,8 @@ namespace com.mivenia.metadata
                 {
                     
                     var parts = _duration.Split(':');
+                    if(parts.Length == 2)
+                        parts = new[] { "0", parts[0], parts[1] };
                     Int64 part;
                     if(Int64.TryParse(parts[0], out part))
                     {
