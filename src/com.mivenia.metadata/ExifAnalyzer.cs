@@ -398,8 +398,7 @@ namespace com.mivenia.metadata
                 stderrThread.Join();
                 stdoutThread.Join();
 
-                var temp = _stdOut + _stdErr;
-                return temp;
+                return _stdOut + _stdErr;
             }
         }
 
