@@ -308,14 +308,14 @@ namespace com.mivenia.metadata
                 }
                 else
                 {
-                    string durationx = _duration;
+                    string secondsText = _duration;
                     if(_duration.Contains("s"))
                     {
-                        durationx = durationx.Replace('s',' ');
-                        durationx = durationx.Trim();
+                        secondsText = secondsText.Replace('s',' ');
+                        secondsText = secondsText.Trim();
                     }
                     double val;
-                    if(double.TryParse(durationx, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
+                    if(double.TryParse(secondsText, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                     {
                         result = (Int64)Math.Ceiling(val);
                     }
